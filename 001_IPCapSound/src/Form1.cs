@@ -154,7 +154,7 @@ namespace IPCap_Sound
 
         private void Form1_FormClosing(object sender, FormClosingEventArgs e)
         {
-            // The window position is saved before the process is forced to exit.
+            // The window position is saved before the form closes; the process then ends with it.
             Properties.Settings.Default.FormLeft = this.Left;
             Properties.Settings.Default.FormTop = this.Top;
             Properties.Settings.Default.Save();
@@ -167,11 +167,6 @@ namespace IPCap_Sound
             catch (Exception)
             {
                 
-            }
-            finally
-            {
-                Application.Exit();
-                System.Environment.Exit(0);
             }
         }
 
