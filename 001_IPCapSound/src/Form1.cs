@@ -322,6 +322,7 @@ namespace IPCap_Sound
             {
                 // The web interface seeks in whole seconds, so 12.9 becomes 12.
                 int POS= (int)Pos;
+                SetPosHist = POS;
                 HTTPc.Get("http://127.0.0.1:8080/requests/status.xml?command=seek&val=" + POS, "UTF-8");
 
                 Thread.Sleep(200);
