@@ -250,7 +250,7 @@ namespace BriraLio
                 tbl.Clear();
                 foreach (char c in s)
                 {
-                    if (l > Width)
+                    if (l >= Width)
                     {
                         bool padd = true;
                         if (ExecuteHyphenation && HyphenationF.IndexOf(c) > 0) padd = false;
