@@ -13,13 +13,16 @@
 #define CPS_COMPLETE 0x1
 #define IMM_ERROR_GENERAL (-2)
 
-static char comp[1024], compRead[1024], result[1024], resultRead[1024];
+#define SIZE 1024
 
-static void set(char *dest, const void *src, unsigned len)
+static char comp[SIZE], compRead[SIZE], result[SIZE], resultRead[SIZE];
+
+static void set(char *dest, const char *src, unsigned len)
 {
-    if (len >= sizeof comp) len = sizeof comp - 1;
-    memcpy(dest, src ? src : "", src ? len : 0);
-    dest[src ? len : 0] = 0;
+    if (!src) len = 0;
+    if (len >= SIZE) len = SIZE - 1;
+    if (len) memcpy(dest, src, len);
+    dest[len] = 0;
 }
 
 int ImmGetContext(void *hWnd) { return 1; }
