@@ -32,9 +32,9 @@ public class IPCapSoundTests
         }
     }
 
-    static string Wav()
+    static string Wav(string name = "ipcap_5s.wav")
     {
-        string path = Path.Combine(Path.GetTempPath(), "ipcap_5s.wav");
+        string path = Path.Combine(Path.GetTempPath(), name);
         using (BinaryWriter w = new BinaryWriter(File.Create(path)))
         {
             w.Write(Encoding.ASCII.GetBytes("RIFF"));
@@ -195,7 +195,8 @@ public class IPCapSoundTests
             try
             {
                 Xdotool("mousemove --window %1 30 14 click 1 sleep 0.5 mousemove --window %1 60 59 click 1");
-                s.Send("OPEN", Wav());
+                // The path goes into the web interface's query string.
+                s.Send("OPEN", Wav("ipcap 5s #1&2.wav"));
                 Assert.Equal("LEN\n5\n", s.Ask("GETLEN", ""));
                 s.Send("SETPOS", "2");
                 s.Send("PLAY", "1");

@@ -221,7 +221,7 @@ namespace IPCap_Sound
 
                     // Autostart plus polling for a status containing "再生" confirms the file is
                     // loaded; the wait is about 1.1 s first, then up to 1000 more checks 100 ms
-                    // apart, all blocking this thread.
+                    // apart, all blocking this thread. If none confirms it, the open fails.
                     axWindowsMediaPlayer1.settings.autoStart = true;
                     axWindowsMediaPlayer1.URL = Filename;
                     Thread.Sleep(100);
@@ -243,7 +243,7 @@ namespace IPCap_Sound
                         i++;
                     }
 
-                    LoadedFileName = Filename;
+                    LoadedFileName = i > 1000 ? "" : Filename;
 
                     // Several stops with short pauses make sure the autostarted playback really
                     // halts.
@@ -253,7 +253,7 @@ namespace IPCap_Sound
                     Thread.Sleep(100);
                     Stop();
 
-                    return true;
+                    return i <= 1000;
                 }
                 else
                 {
@@ -282,9 +282,9 @@ namespace IPCap_Sound
                         }
                     }
 
-                    // Backslashes are doubled before the path goes into the request's query
-                    // string.
-                    string FileNameEnc = Filename.Replace("\\", "\\\\");
+                    // Backslashes are doubled and the path is URL-encoded before it goes into the
+                    // request's query string.
+                    string FileNameEnc = Uri.EscapeDataString(Filename.Replace("\\", "\\\\"));
 
                     LoadedFileName = Filename;
 
@@ -501,17 +501,21 @@ namespace IPCap_Sound
         /// <param name="e"></param>
         private void backgroundWorker1_DoWork(object sender, DoWorkEventArgs e)
         {
-            // Shows the player status every 100 ms until the process ends.
+            // Shows the player status every 100 ms until the process ends; the label and the
+            // player are read and written on the UI thread.
             while(true)
             {
-                try
+                Invoke((MethodInvoker)delegate
                 {
-                    modeStatus.Text = axWindowsMediaPlayer1.status;
-                }
-                catch(Exception ex)
-                {
-                    modeStatus.Text = ex.Message;
-                }
+                    try
+                    {
+                        modeStatus.Text = axWindowsMediaPlayer1.status;
+                    }
+                    catch(Exception ex)
+                    {
+                        modeStatus.Text = ex.Message;
+                    }
+                });
                 System.Threading.Thread.Sleep(100);
             }
         }
