@@ -43,6 +43,6 @@ public class IMMTextBoxTests
             Deliver(box, 0x800 | 0x200);
         }
         Assert.Equal(new[] { "CompositionKata ｶﾝｼﾞ", "CompositionHira かんじ",
-            "CompositedKata ｶﾝｼﾞ", "InputText ", "CompositedHira かんじ" }, seen);
+            "CompositedKata ｶﾝｼﾞ", "InputText ｶﾝｼﾞ", "CompositedHira かんじ" }, seen);
     }
 }

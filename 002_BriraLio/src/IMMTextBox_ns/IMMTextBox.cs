@@ -77,9 +77,9 @@ namespace BriraLio.IMMTextBox_ns
             if (ImeInputText != null && m.Msg == 0x010F && ((int)m.LParam & GCS_RESULTREADSTR) > 0)
             {
                 int Context = ImmGetContext(this.Handle);
-                int len = ImmGetCompositionString(Context, GCS_COMPSTR, null, 0);
+                int len = ImmGetCompositionString(Context, GCS_RESULTREADSTR, null, 0);
                 System.Text.StringBuilder IMEStr = new System.Text.StringBuilder(len);
-                ImmGetCompositionString(Context, GCS_COMPSTR, IMEStr, IMEStr.Capacity);
+                ImmGetCompositionString(Context, GCS_RESULTREADSTR, IMEStr, IMEStr.Capacity);
                 ImmReleaseContext(this.Handle, Context);
 
                 if (ImeInputText != null)
