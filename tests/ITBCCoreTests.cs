@@ -76,7 +76,7 @@ public class ITBCCoreTests
         ITBC_core core = new ITBC_core();
         core.ParseControlCommand("@CMD:INPUTTEXT:abc@[CR]def");
         core.ParseControlCommand("@CMD:INPUTTEXT:gh");
-        Assert.Equal(new[] { "@CMD:OK:\n" }, core.ParseControlCommand("@CMD:UNDO-INPUT"));
+        Assert.Equal(new[] { "@CMD:OK:gh\n" }, core.ParseControlCommand("@CMD:UNDO-INPUT"));
         Assert.Equal(new[] { "@CMD:OK\n" }, core.ParseControlCommand("@CMD:CLEAR-CHAR:5"));
         Assert.Equal("@CMD:PUT-LINE-START\n@CMD:PUT-LINE-ADD:ab\n@CMD:PUT-LINE-END\n", Disp(core));
         Assert.Equal(new[] { "@CMD:OK:\n" }, core.ParseControlCommand("@CMD:CLEAR-LINE:1"));

@@ -57,6 +57,8 @@ namespace BriraLio
 
         public void Stop()
         {
+            CommTCP.Receive -= new TCPService.GetCommandHandler(TCP_Recv);
+            CommUDP.Receive -= new UDPService.GetCommandHandler(UDP_Recv);
             CommTCP.Stop();
             CommUDP.Stop();
         }
@@ -124,7 +126,7 @@ namespace BriraLio
                         undostr = undostr.Replace(":", "@[COLON]");
                         undostr = undostr.Replace("\n", "@[CR]");
 
-                        ret.Add("@CMD:OK:\n");
+                        ret.Add("@CMD:OK:" + undostr + "\n");
                     }
                     if (elem[1] == "CLEAR-CHAR")
                     {
@@ -253,7 +255,7 @@ namespace BriraLio
                     if (l >= Width)
                     {
                         bool padd = true;
-                        if (ExecuteHyphenation && HyphenationF.IndexOf(c) > 0) padd = false;
+                        if (ExecuteHyphenation && HyphenationF.IndexOf(c) >= 0) padd = false;
                         if (padd)
                         {
                             tbl.Add(str);
@@ -265,7 +267,7 @@ namespace BriraLio
                     }
 
                     bool add = true;
-                    if (ExecuteHyphenation && str.Length == 0 && tbl.Count > 0 && HyphenationH.IndexOf(c) > 0) add = false;
+                    if (ExecuteHyphenation && str.Length == 0 && tbl.Count > 0 && HyphenationH.IndexOf(c) >= 0) add = false;
 
                     if (add)
                     {
