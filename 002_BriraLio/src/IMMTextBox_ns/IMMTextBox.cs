@@ -57,7 +57,7 @@ namespace BriraLio.IMMTextBox_ns
 
         protected override void WndProc(ref Message m)
         {
-            if (ImeCompositedKata != null && m.Msg == 0x010F && ((int)m.LParam & GCS_RESULTREADSTR) > 0)
+            if (ImeCompositedKata != null && m.Msg == WM_IME_COMPOSITION && ((int)m.LParam & GCS_RESULTREADSTR) > 0)
             {
                 int Context = ImmGetContext(this.Handle);
                 int len = ImmGetCompositionString(Context, GCS_RESULTREADSTR, null, 0);
@@ -74,7 +74,7 @@ namespace BriraLio.IMMTextBox_ns
                 }
             }
 
-            if (ImeInputText != null && m.Msg == 0x010F && ((int)m.LParam & GCS_RESULTREADSTR) > 0)
+            if (ImeInputText != null && m.Msg == WM_IME_COMPOSITION && ((int)m.LParam & GCS_RESULTREADSTR) > 0)
             {
                 int Context = ImmGetContext(this.Handle);
                 int len = ImmGetCompositionString(Context, GCS_RESULTREADSTR, null, 0);
@@ -91,7 +91,7 @@ namespace BriraLio.IMMTextBox_ns
                 }
             }
 
-            if (ImeCompositedHira != null && m.Msg == 0x010F && ((int)m.LParam & GCS_RESULTSTR) > 0)
+            if (ImeCompositedHira != null && m.Msg == WM_IME_COMPOSITION && ((int)m.LParam & GCS_RESULTSTR) > 0)
             {
                 int Context = ImmGetContext(this.Handle);
                 int len = ImmGetCompositionString(Context, GCS_RESULTSTR, null, 0);
@@ -108,7 +108,7 @@ namespace BriraLio.IMMTextBox_ns
                 }
             }
 
-            if (ImeCompositionKata != null && m.Msg == 0x010F && ((int)m.LParam & GCS_COMPREADSTR) > 0)
+            if (ImeCompositionKata != null && m.Msg == WM_IME_COMPOSITION && ((int)m.LParam & GCS_COMPREADSTR) > 0)
             {
                 int Context = ImmGetContext(this.Handle);
                 int len = ImmGetCompositionString(Context, GCS_COMPREADSTR, null, 0);
@@ -125,7 +125,7 @@ namespace BriraLio.IMMTextBox_ns
                 }
             }
 
-            if (ImeCompositionHira != null && m.Msg == 0x010F && ((int)m.LParam & GCS_COMPSTR) > 0)
+            if (ImeCompositionHira != null && m.Msg == WM_IME_COMPOSITION && ((int)m.LParam & GCS_COMPSTR) > 0)
             {
                 int Context = ImmGetContext(this.Handle);
                 int len = ImmGetCompositionString(Context, GCS_COMPSTR, null, 0);
