@@ -195,21 +195,21 @@ namespace IPCap_Sound
                     //指定したファイルが存在しないならファイル開く
                     if (!System.IO.File.Exists(Filename))
                     {
-                        OpenFileDialog FieOpenDlg = new OpenFileDialog();
-                        FieOpenDlg.FileName = Filename;
+                        OpenFileDialog FileOpenDlg = new OpenFileDialog();
+                        FileOpenDlg.FileName = Filename;
                         string ext = System.IO.Path.GetExtension(Filename);
-                        FieOpenDlg.Filter = "メディア(*" + ext + ")|*" + ext + "|すべてのファイル(*.*)|*.*";
-                        FieOpenDlg.FilterIndex = 1;
-                        FieOpenDlg.Title = "メディアファイルを選んでください。";
-                        FieOpenDlg.CheckFileExists = true;
-                        FieOpenDlg.CheckPathExists = true;
+                        FileOpenDlg.Filter = "メディア(*" + ext + ")|*" + ext + "|すべてのファイル(*.*)|*.*";
+                        FileOpenDlg.FilterIndex = 1;
+                        FileOpenDlg.Title = "メディアファイルを選んでください。";
+                        FileOpenDlg.CheckFileExists = true;
+                        FileOpenDlg.CheckPathExists = true;
                         // The dialog runs on its own STA thread, and Open waits for it to close;
                         // cancelling means the open fails.
-                        DialogResult rst = STAShowDialog(FieOpenDlg);
+                        DialogResult rst = STAShowDialog(FileOpenDlg);
                         try
                         {
                             if (rst == DialogResult.OK)
-                                Filename = FieOpenDlg.FileName;
+                                Filename = FileOpenDlg.FileName;
                             else
                                 return false;
                         }
@@ -260,19 +260,19 @@ namespace IPCap_Sound
                     //指定したファイルが存在しないならファイル開く
                     if (!System.IO.File.Exists(Filename))
                     {
-                        OpenFileDialog FieOpenDlg = new OpenFileDialog();
-                        FieOpenDlg.FileName = Filename;
+                        OpenFileDialog FileOpenDlg = new OpenFileDialog();
+                        FileOpenDlg.FileName = Filename;
                         string ext = System.IO.Path.GetExtension(Filename);
-                        FieOpenDlg.Filter = "メディア(*" + ext + ")|*" + ext + "|すべてのファイル(*.*)|*.*";
-                        FieOpenDlg.FilterIndex = 1;
-                        FieOpenDlg.Title = "メディアファイルを選んでください。";
-                        FieOpenDlg.CheckFileExists = true;
-                        FieOpenDlg.CheckPathExists = true;
-                        DialogResult rst = STAShowDialog(FieOpenDlg);
+                        FileOpenDlg.Filter = "メディア(*" + ext + ")|*" + ext + "|すべてのファイル(*.*)|*.*";
+                        FileOpenDlg.FilterIndex = 1;
+                        FileOpenDlg.Title = "メディアファイルを選んでください。";
+                        FileOpenDlg.CheckFileExists = true;
+                        FileOpenDlg.CheckPathExists = true;
+                        DialogResult rst = STAShowDialog(FileOpenDlg);
                         try
                         {
                             if (rst == DialogResult.OK)
-                                Filename = FieOpenDlg.FileName;
+                                Filename = FileOpenDlg.FileName;
                             else
                                 return false;
                         }
@@ -321,9 +321,9 @@ namespace IPCap_Sound
             else
             {
                 // The web interface seeks in whole seconds, so 12.9 becomes 12.
-                int POS= (int)Pos;
-                SetPosHist = POS;
-                HTTPc.Get("http://127.0.0.1:8080/requests/status.xml?command=seek&val=" + POS, "UTF-8");
+                int seconds = (int)Pos;
+                SetPosHist = seconds;
+                HTTPc.Get("http://127.0.0.1:8080/requests/status.xml?command=seek&val=" + seconds, "UTF-8");
 
                 Thread.Sleep(200);
             }
@@ -354,11 +354,11 @@ namespace IPCap_Sound
                 string XML= HTTPc.Get("http://127.0.0.1:8080/requests/status.xml", "UTF-8");
                 // Takes the text between the time tags; if a tag is missing or parsing fails, the
                 // result is 0. The offset 6 is the length of "<time>".
-                int jmppos = XML.IndexOf("<time>");
+                int startpos = XML.IndexOf("<time>");
                 int endpos = XML.IndexOf("</time>");
-                if (jmppos > 0 && endpos > 0)
+                if (startpos > 0 && endpos > 0)
                 {
-                    string st= XML.Substring(jmppos + 6, endpos - jmppos - 6);
+                    string st= XML.Substring(startpos + 6, endpos - startpos - 6);
                     double.TryParse(st, out ret);
                 }
 
@@ -387,11 +387,11 @@ namespace IPCap_Sound
             {
                 string XML = HTTPc.Get("http://127.0.0.1:8080/requests/status.xml", "UTF-8");
                 // The offset 8 is the length of "<length>".
-                int jmppos = XML.IndexOf("<length>");
+                int startpos = XML.IndexOf("<length>");
                 int endpos = XML.IndexOf("</length>");
-                if (jmppos > 0 && endpos > 0)
+                if (startpos > 0 && endpos > 0)
                 {
-                    string st = XML.Substring(jmppos + 8, endpos - jmppos-8);
+                    string st = XML.Substring(startpos + 8, endpos - startpos-8);
                     double.TryParse(st, out ret);
                 }
 
@@ -435,12 +435,12 @@ namespace IPCap_Sound
                 {
                     string ret = HTTPc.Get("http://127.0.0.1:8080/requests/status.xml?command=pl_pause", "UTF-8");
                     System.Threading.Thread.Sleep(100);
-                    int jmppos = ret.IndexOf("<state>");
+                    int startpos = ret.IndexOf("<state>");
                     int endpos = ret.IndexOf("</state>");
 
-                    if (jmppos > 0 && endpos > 0)
+                    if (startpos > 0 && endpos > 0)
                     {
-                        string res = ret.Substring(jmppos + "<state>".Length, endpos - jmppos - "<state>".Length);
+                        string res = ret.Substring(startpos + "<state>".Length, endpos - startpos - "<state>".Length);
                         if (res != "playing")
                         {
                             break;
@@ -479,12 +479,12 @@ namespace IPCap_Sound
                 {
                     string ret = HTTPc.Get("http://127.0.0.1:8080/requests/status.xml?command=pl_pause", "UTF-8");
                     System.Threading.Thread.Sleep(100);
-                    int jmppos = ret.IndexOf("<state>");
+                    int startpos = ret.IndexOf("<state>");
                     int endpos = ret.IndexOf("</state>");
 
-                    if (jmppos > 0 && endpos > 0)
+                    if (startpos > 0 && endpos > 0)
                     {
-                        string res= ret.Substring(jmppos + "<state>".Length, endpos- jmppos - "<state>".Length);
+                        string res= ret.Substring(startpos + "<state>".Length, endpos- startpos - "<state>".Length);
                         if (res != "paused")
                         {
                             break;
@@ -539,20 +539,18 @@ namespace IPCap_Sound
 
             // The cast happens before the multiply, so the value is whole seconds times 100: 12.7
             // s gives 1200.
-            long pl = (long)p * 100;
-            int lParam = 0;
-            int wParam = (int)pl;
+            int lParam = (int)((long)p * 100);
+            int wParam = 0;
 
             try
             {
-                if (sendHandle != 0 && SendedTime != wParam)
+                if (sendHandle != 0 && SendedTime != lParam)
                 {
-                    // The position travels in the message's lParam slot, while wParam is always 0;
-                    // it is posted only once a target handle is set and only when it differs from
-                    // the last value.
-                    PostMessage((IntPtr)sendHandle, 32769, (IntPtr)lParam, (IntPtr)wParam);
+                    // The position is posted only once a target handle is set and only when it
+                    // differs from the last value.
+                    PostMessage((IntPtr)sendHandle, 32769, (IntPtr)wParam, (IntPtr)lParam);
                 }
-                SendedTime = wParam;
+                SendedTime = lParam;
             }
             catch
             {
