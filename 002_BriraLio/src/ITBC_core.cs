@@ -33,11 +33,11 @@ namespace BriraLio
 
         private List<int> InputCount = new List<int>();
 
-        private void TCP_Recv(TcpClient listener, NetworkStream stream, string Data)
+        private void TCP_Recv(TcpClient client, NetworkStream stream, string Data)
         {
             List<string> ret = ParseControlCommand(Data);
             foreach (string s in ret)
-                CommTCP.Transmit(listener, s);
+                CommTCP.Transmit(client, s);
         }
 
         private void UDP_Recv(IPEndPoint groupEP, string data)
@@ -103,10 +103,10 @@ namespace BriraLio
                     }
                     if (elem[1] == "UNDO-INPUT")
                     {
-                        int n1 = InputLineRec_get();
+                        int undoCount = InputLineRec_get();
                         string undostr = "";
 
-                        for (int n = 0; n < n1; n++)
+                        for (int n = 0; n < undoCount; n++)
                         {
                             if (BackLog.Count > 0)
                             {
@@ -147,8 +147,7 @@ namespace BriraLio
 
                     if (elem[1] == "GET-DISP")
                     {
-                        int Line = ClearMaxLine;
-                        int m_start = BackLog.Count - Line;
+                        int m_start = BackLog.Count - ClearMaxLine;
                         int m_end = BackLog.Count;
                         if (m_start < 0) m_start = 0;
 
@@ -235,10 +234,10 @@ namespace BriraLio
 
         public string GetTextStringText(int LineCount, int Width, bool htmlCR)
         {
-            string Str = "";
+            string result = "";
 
             List<string> table = new List<string>();
-            List<string> tbl = new List<string>();
+            List<string> entryLines = new List<string>();
 
             for (int n = BackLog.Count - 1; n >= 0; n--)
             {
@@ -246,97 +245,90 @@ namespace BriraLio
                 string str = "";
 
                 int l = 0;
-                int l2 = 1;
-                bool flag = false;
+                bool pending = false;
 
-                tbl.Clear();
+                entryLines.Clear();
                 foreach (char c in s)
                 {
                     if (l >= Width)
                     {
-                        bool padd = true;
-                        if (ExecuteHyphenation && HyphenationF.IndexOf(c) >= 0) padd = false;
-                        if (padd)
+                        bool wrap = true;
+                        if (ExecuteHyphenation && HyphenationF.IndexOf(c) >= 0) wrap = false;
+                        if (wrap)
                         {
-                            tbl.Add(str);
+                            entryLines.Add(str);
                             str = "";
-                            flag = false;
+                            pending = false;
                             l = 0;
-                            l2++;
                         }
                     }
 
                     bool add = true;
-                    if (ExecuteHyphenation && str.Length == 0 && tbl.Count > 0 && HyphenationH.IndexOf(c) >= 0) add = false;
+                    if (ExecuteHyphenation && str.Length == 0 && entryLines.Count > 0 && HyphenationH.IndexOf(c) >= 0) add = false;
 
                     if (add)
                     {
                         str += c;
                         l++;
-                        flag = true;
+                        pending = true;
                     }
                     else
                     {
-                        tbl[tbl.Count - 1] += c;
+                        entryLines[entryLines.Count - 1] += c;
                     }
                 }
 
                 if (n > 0 && BackLog[n].Length == 0)
                 {
                     str = "";
-                    flag = true;
+                    pending = true;
                 }
 
-                if (flag)
+                if (pending)
                 {
-                    tbl.Add(str);
+                    entryLines.Add(str);
                     str = "";
                 }
 
-                for (int m = tbl.Count - 1; m >= 0; m--)
-                    table.Insert(0, tbl[m]);
+                for (int m = entryLines.Count - 1; m >= 0; m--)
+                    table.Insert(0, entryLines[m]);
 
                 if (table.Count >= LineCount) break;
             }
 
-            int ii = table.Count - 1;
+            int last = table.Count - 1;
             int start = table.Count - LineCount;
             if (start < 0) start = 0;
-            if (ii < table.Count - 1) ii = table.Count - 1;
 
             if (table.Count > 0)
             {
-                for (int n = ii; n >= start; n--)
-                    if (AddStrBlockChar && n == ii)
-                        if (htmlCR) Str = table[n] + "◆<br>\r\n" + Str;
-                        else Str = table[n] + "◆\r\n" + Str;
-                    else if (htmlCR) Str = table[n] + "\u3000<br>\r\n" + Str;
-                    else Str = table[n] + "\r\n" + Str;
+                for (int n = last; n >= start; n--)
+                    if (AddStrBlockChar && n == last)
+                        if (htmlCR) result = table[n] + "◆<br>\r\n" + result;
+                        else result = table[n] + "◆\r\n" + result;
+                    else if (htmlCR) result = table[n] + "\u3000<br>\r\n" + result;
+                    else result = table[n] + "\r\n" + result;
             }
             else if (AddStrBlockChar)
             {
-                Str = "◆";
+                result = "◆";
             }
             else
             {
-                Str = "";
+                result = "";
             }
-            return Str;
+            return result;
         }
 
         public void AdjustBackLog(int MaxLine)
         {
-            int cnt = BackLog.Count;
-            while (cnt > MaxLine)
-            {
+            while (BackLog.Count > MaxLine)
                 BackLog.RemoveAt(0);
-                cnt = BackLog.Count;
-            }
         }
 
-        private void InputLineRec_add(int LineCount)
+        private void InputLineRec_add(int CharCount)
         {
-            InputCount.Add(LineCount);
+            InputCount.Add(CharCount);
             if (InputCount.Count() > 100)
                 for (int n = InputCount.Count() - 1; n > 100; n--)
                     InputCount.RemoveAt(0);
