@@ -13,7 +13,7 @@ namespace BriraLio.Comm
     /// </summary>
     public class TCPService
     {
-        public delegate void GetCommandHandler(TcpClient listener, NetworkStream stream, string Data);
+        public delegate void GetCommandHandler(TcpClient client, NetworkStream stream, string Data);
 
         public event GetCommandHandler Receive;
 
@@ -46,25 +46,25 @@ namespace BriraLio.Comm
             catch (ObjectDisposedException) { }
         }
 
-        private void Serve(object client)
+        private void Serve(object accepted)
         {
-            TcpClient listener = (TcpClient)client;
+            TcpClient client = (TcpClient)accepted;
             Decoder decoder = Encoding.Default.GetDecoder();
             byte[] buf = new byte[4096];
             char[] chars = new char[Encoding.Default.GetMaxCharCount(buf.Length)];
             try
             {
-                NetworkStream stream = listener.GetStream();
+                NetworkStream stream = client.GetStream();
                 int n;
                 while ((n = stream.Read(buf, 0, buf.Length)) > 0)
                 {
                     int count = decoder.GetChars(buf, 0, n, chars, 0);
-                    Receive?.Invoke(listener, stream, new string(chars, 0, count));
+                    Receive?.Invoke(client, stream, new string(chars, 0, count));
                 }
             }
             catch (IOException) { }
             catch (ObjectDisposedException) { }
-            listener.Close();
+            client.Close();
         }
 
         public void Stop()
@@ -73,10 +73,10 @@ namespace BriraLio.Comm
                 Server.Stop();
         }
 
-        public void Transmit(TcpClient listener, string data)
+        public void Transmit(TcpClient client, string data)
         {
             byte[] bytes = Encoding.Default.GetBytes(data);
-            listener.GetStream().Write(bytes, 0, bytes.Length);
+            client.GetStream().Write(bytes, 0, bytes.Length);
         }
     }
 }
